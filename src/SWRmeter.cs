@@ -795,7 +795,6 @@ namespace SWR_Power_Meter
             com.ReadTimeout = 2000;
             com.WriteTimeout = 2000;
             com.Encoding = Encoding.ASCII;
-            com.DiscardNull = false;
 
             try
             {
