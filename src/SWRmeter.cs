@@ -1240,6 +1240,8 @@ namespace SWR_Power_Meter
             childForm.Location = formPosition;
 
             childForm.ShowDialog();
+            // Mono raises no Activated when a dialog closes, so the new settings are applied here.
+            reloadSettings(sender, e);
 
         }
 
@@ -1257,8 +1259,8 @@ namespace SWR_Power_Meter
         }
 
         /// <summary>
-        /// Runs whenever the form is activated, such as after the settings dialog closes, and
-        /// reopens the port only if its name changed.
+        /// Runs whenever the form is activated and after the settings dialog closes, and reopens
+        /// the port only if its name changed.
         /// </summary>
         private void reloadSettings(object sender, EventArgs e)
         {
