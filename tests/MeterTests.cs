@@ -1,8 +1,8 @@
 using System;
+using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using System.Diagnostics;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -67,7 +67,7 @@ namespace SWR_Power_Meter.Tests
             for (int i = box.Left; i < box.Right; i++)
                 for (int j = box.Top; j < box.Bottom; j++)
                     if (face.GetPixel(i, j).ToArgb() != expected.GetPixel(i, j).ToArgb())
-                    { face.Save("/tmp/face.png"); Console.WriteLine("DEBUG " + text + " " + i + "," + j); return false; }
+                        return false;
             return true;
         }
 
@@ -278,16 +278,15 @@ namespace SWR_Power_Meter.Tests
             SWRmeter form = Start(device);
             Assert.True(Pump(() => form.ssTimeout == 40));
 
+            string shown = null;
             UseDialog<formSettings>(form, "Settings", dialog =>
             {
-                Assert.Equal(device.Port, dialog.Controls["cmbComPort"].Text);
-                Assert.Equal("Needle", dialog.Controls["cmbMeterType"].Text);
-                Assert.Equal(2m, ((NumericUpDown)dialog.Controls["nudPeakHoldType"]).Value);
-                Assert.Equal(15m, ((NumericUpDown)dialog.Controls["nudPeakHoldTime"]).Value);
-                Assert.Equal(40m, ((NumericUpDown)dialog.Controls["nudSsTimeout"]).Value);
-                Assert.True(((CheckBox)dialog.Controls["chkFaceSync"]).Checked);
+                shown = string.Join(" ", dialog.Controls["cmbComPort"].Text, dialog.Controls["cmbMeterType"].Text,
+                    dialog.Controls["nudPeakHoldType"].Text, dialog.Controls["nudPeakHoldTime"].Text,
+                    dialog.Controls["nudSsTimeout"].Text, ((CheckBox)dialog.Controls["chkFaceSync"]).Checked);
                 Choose(dialog, "COM9", 2, 5, 9, 11, false, "btnCancel");
             });
+            Assert.Equal(device.Port + " Needle 2 15 40 True", shown);
             Assert.Equal(device.Port, Settings.Default["strComPort"]);
             Assert.Equal(0, (int)Settings.Default["meterType"]);
             Assert.Equal(2, (int)Settings.Default["peakHoldType"]);
