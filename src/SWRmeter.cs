@@ -53,6 +53,7 @@ namespace SWR_Power_Meter
         object _SendLock = new object();
         static Bitmap bmpLive;
         static Bitmap bmpLast;
+        static object _BmpLastLock = new object();
         int scaleIndexF, scaleIndexR, pwrIndex;
         int oldFwdBarLen, oldReflBarLen;
         int pwrTypeIndex;
@@ -150,9 +151,9 @@ namespace SWR_Power_Meter
         /// </summary>
         private void timer1_Tick(object sender, EventArgs e)
         {
-            // Locked with the same object the worker replaces, so the clone never sees a disposed
+            // Locked with the same object as the worker's swap, so the clone never sees a disposed
             // bitmap; the old image is disposed to avoid leaking one bitmap per tick.
-            lock (bmpLast)
+            lock (_BmpLastLock)
             {
                 pictureBox2.Image?.Dispose();
                 pictureBox2.Image = (Bitmap)bmpLast.Clone();
@@ -1066,7 +1067,7 @@ namespace SWR_Power_Meter
 
             // Publishing a clone under the bmpLast lock lets the UI timer copy a complete frame
             // while this thread keeps drawing on bmpLive.
-            lock (bmpLast)
+            lock (_BmpLastLock)
             {
                 bmpLast.Dispose();
                 bmpLast = (Bitmap)bmpLive.Clone();
