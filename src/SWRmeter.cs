@@ -18,6 +18,7 @@ namespace SWR_Power_Meter
         int needleStartOffset = 105;
         int old_analog = -1;
         bool ShowComPortError = true;
+        bool SkipFirstLine = false;
         string CurrentComPort = Settings.Default["strComPort"].ToString();
         String[] meterText = { "Forward Power (Watts)", "Reflected Power (Watts)" };
         /// <summary>
@@ -817,9 +818,10 @@ namespace SWR_Power_Meter
 
             if (com.IsOpen)
             {
-                // Clears bytes buffered before opening so the first ReadLine starts on a fresh
-                // line.
+                // Clears bytes buffered before opening; as the device may be mid-line, the first
+                // line read after it is dropped so parsing starts on a whole line.
                 com.DiscardInBuffer();
+                SkipFirstLine = true;
                 com.DtrEnable = true;
             }
         }
@@ -893,6 +895,12 @@ namespace SWR_Power_Meter
                 {
                     InitalComPortOpening();
                 }
+                return;
+            }
+
+            if (SkipFirstLine)
+            {
+                SkipFirstLine = false;
                 return;
             }
 

@@ -78,6 +78,12 @@ namespace SWR_Power_Meter.Tests
             }
         }
 
+        /// <summary>Writes text once, ahead of the lines of State.</summary>
+        public void Send(string text)
+        {
+            write(master, Encoding.ASCII.GetBytes(text), text.Length);
+        }
+
         /// <summary>Switches the device off: the program's end of the port fails.</summary>
         public void Stop()
         {

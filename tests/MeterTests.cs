@@ -109,8 +109,9 @@ namespace SWR_Power_Meter.Tests
         public void NeedleFaceShowsChosenPowerOnItsScale()
         {
             Device device = new Device();
-            device.State = Device.Line(150, 4, mt: 0, sf: 1, sr: 1, pi: 0);
             SWRmeter form = Start(device);
+            device.Send(Device.Line(150, 4).Substring(20) + "\r\n"); // the port opened mid-line
+            device.State = Device.Line(150, 4, mt: 0, sf: 1, sr: 1, pi: 0);
 
             Assert.True(Pump(() => NeedleAt(form, 75)), "150 W on the 200 W scale puts the needle at 150");
             Assert.True(Shows(form, "150", 30, new Rectangle(169, 188, 165, 43), Slate, Color.White, 320, 188, StringAlignment.Far, StringAlignment.Near));
