@@ -207,8 +207,9 @@ namespace SWR_Power_Meter
             }
 
 
-           // An empty command means nothing changed, so nothing is written to the port this tick.
-           if (command != "")
+           // An empty command means nothing changed, so nothing is written to the port this tick;
+           // nor is it while the port is not open.
+           if (command != "" && com.IsOpen)
             {
                 com.WriteLine(command);
             }
@@ -1099,7 +1100,11 @@ namespace SWR_Power_Meter
 
             string inputFlag;
 
-
+            // Each click only writes to the device, which a port that failed to open cannot take.
+            if (!com.IsOpen)
+            {
+                return;
+            }
 
             if (meterType <= 1)
             {

@@ -347,9 +347,12 @@ namespace SWR_Power_Meter.Tests
                 ((Button)box.Controls["btn_Close"]).PerformClick();
             });
             Settings.Default["strComPort"] = "/nonexistent/port";
-            new SWRmeter();
+            SWRmeter unopened = new SWRmeter();
             Assert.True(message != null && message.Contains("Please choose a different ComPort"), "an unusable port shows the error box");
             Assert.True(!retry, "without Retry");
+            Click(unopened, 200, 100); // a click there writes to no port, and throws nothing
+            Settings.Default["ssTimeout"] = 30; // nor does a changed setting on the next tick
+            typeof(SWRmeter).GetMethod("timer1_Tick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(unopened, new object[] { null, EventArgs.Empty });
         }
 
         public void ReadErrorOffersRetryThatReopensThePort()
