@@ -1281,11 +1281,11 @@ namespace SWR_Power_Meter
             string comPort = Settings.Default["strComPort"].ToString();
 
             if (comPort != CurrentComPort) { 
-                InitalComPortOpening();
-                CurrentComPort = comPort;
                 // Re-arms the port error dialog so a failure on the newly chosen port is reported
                 // once.
                 ShowComPortError = true;
+                InitalComPortOpening();
+                CurrentComPort = comPort;
             }
         }
     }
