@@ -300,6 +300,7 @@ namespace SWR_Power_Meter
             Pen aPen = new Pen(Brushes.Gray);
             aPen.Width = 3;
             meterFace.DrawRectangle(aPen, new Rectangle(2, 2, 456, 274));
+            aPen.Dispose();
             // Draw white meter face for bar meter.
             meterFace.FillRectangle(Brushes.White, new Rectangle(4, 4, 452, 180));
 
@@ -376,6 +377,7 @@ namespace SWR_Power_Meter
         {
             SolidBrush aBrush = new SolidBrush(ColorTranslator.FromHtml("#5c7890"));
             meterFace.FillRectangle(aBrush, new Rectangle(4, 185, 453, 90));
+            aBrush.Dispose();
             meterFace.DrawRectangle(Pens.White, new Rectangle(5, 187, 450, 86));
             meterFace.DrawLine(Pens.White, new Point(5, 231), new Point(335, 231));
             meterFace.DrawLine(Pens.White, new Point(335, 188), new Point(335, 272));
@@ -609,6 +611,8 @@ namespace SWR_Power_Meter
 
             meterFace.FillRectangle(fwdBarBrush, new Rectangle(32, 33, fwdBarLen, 25));
             meterFace.FillRectangle(reflBarBrush, new Rectangle(32, 123, reflBarLen, 25));
+            fwdBarBrush.Dispose();
+            reflBarBrush.Dispose();
         }
 
         private void DisplayDigitalValues(float fwdValue, float reflValue)
@@ -674,6 +678,7 @@ namespace SWR_Power_Meter
 
             meterFace.FillRectangle(BoxColor, new Rectangle(336, 224, 119, 48));
             meterFace.DrawString(strVSWR, fnt3, Brushes.White, new Point(398, 248), CC_StringFormat);
+            BoxColor.Dispose();
 
 
          }
@@ -775,6 +780,8 @@ namespace SWR_Power_Meter
             {
                 meterFace.DrawString("peak hold", fnt1, textBrush, new Point(XPosition, YPosition), TR_StringFormat);
             }
+            fillBrush.Dispose();
+            textBrush.Dispose();
 
         }
 
