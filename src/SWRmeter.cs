@@ -847,12 +847,12 @@ namespace SWR_Power_Meter
 
             // The retry button is looked up by name, so renaming it in ErrorBox silently leaves it
             // visible.
-            foreach (var control in errorForm.Controls)
+            foreach (Control control in errorForm.Controls)
             {
-                if (((Control)control).Name == "btn_Retry")
+                if (control.Name == "btn_Retry")
                 {
-                    ((Control)control).Visible = AllowRetry;
-                    ((Control)control).Enabled = AllowRetry;
+                    control.Visible = AllowRetry;
+                    control.Enabled = AllowRetry;
                 }
             }
 
